@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class SpawnQueue
+{
+    public object gamePlayer;
+
+    public float spawnTime;
+
+    public string reason;
+}
