@@ -243,9 +243,7 @@ public class Menu : MonoBehaviour
 			{
 				PlayerPrefs.SetString("playerName", playerName);
 				Network.useNat = false;
-				// Level 0 is the menu scene, so the selected level index is offset by one. Each
-				// press increments it again.
-				selectedLevel = selectedLevel + 1;
+				// Level 0 is the menu scene, so selectedLevel starts at 1, the first game level.
 				Application.LoadLevel(selectedLevel);
 				// NAT is used only when this machine has no public address.
 				Network.useNat = !Network.HavePublicAddress();

@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The world is one per process, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Drives the host as a user would: commands in, printed lines out.
+public sealed class Play
+{
+    readonly StringWriter output = new StringWriter();
+    public readonly Host Host;
+
+    public Play()
+    {
+        Host = new Host(output);
+        UnityEngine.Random.seed = 1;
+    }
+
+    // Runs the commands and returns what they printed.
+    public string Run(params string[] lines)
+    {
+        int start = output.GetStringBuilder().Length;
+        foreach (string line in lines) Host.Execute(line);
+        return output.ToString().Substring(start);
+    }
+
+    public List<string> Screen(string copy) { return Host.Copy(copy).Screen; }
+
+    public string ScreenText(string copy) { return string.Join("\n", Screen(copy)); }
+
+    // Reaches into copy N, where the screen cannot show the result.
+    public T In<T>(string copy, Func<T> read)
+    {
+        T result = default;
+        Host.Copy(copy).Run(() => result = read());
+        return result;
+    }
+
+    public T Script<T>(string copy, string objectName) where T : Component
+    {
+        return In(copy, () => GameObject.Find(objectName).GetComponent<T>());
+    }
+}
