@@ -46,9 +46,8 @@ public class Menu : MonoBehaviour
 		// The menu survives level loads so chat, round and respawn state persist into the game
 		// scene.
 		DontDestroyOnLoad(this);
-		// This uses a different master server game type than the refresh button and RegisterHost,
-		// which use "TankShockDev".
-		MasterServer.RequestHostList("TankShock");
+		// Asks for the same master server game type as the refresh button and RegisterHost.
+		MasterServer.RequestHostList("TankShockDev");
 	}
 
 	public void Update()

@@ -28,6 +28,18 @@ public sealed class Play
         return output.ToString().Substring(start);
     }
 
+    // Copy N starts a server as NAME and shows the game.
+    public string Serve(string copy, string name)
+    {
+        return Run(copy + " type Name=" + name, copy + " click Start Server", "step 2");
+    }
+
+    // Copy N joins the server on this machine's port 25001 as NAME.
+    public string Join(string copy, string name)
+    {
+        return Run(copy + " type Name=" + name, copy + " click Direct Connect", "step 7");
+    }
+
     public List<string> Screen(string copy) { return Host.Copy(copy).Screen; }
 
     public string ScreenText(string copy) { return string.Join("\n", Screen(copy)); }

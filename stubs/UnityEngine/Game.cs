@@ -219,8 +219,10 @@ namespace UnityEngine
             objects.Remove(go);
         }
 
+        // A full load replaces the loads asked for before it in the frame.
         internal void LoadLevel(int index, bool additive)
         {
+            if (!additive) pendingLoads.Clear();
             pendingLoads.Add(new KeyValuePair<int, bool>(index, additive));
         }
 
