@@ -89,7 +89,7 @@ public class Host
                 break;
             case "look":
                 foreach (GameObject root in copy.Roots)
-                    Print(copy.Id, root.name + " " + root.transform.position + " heading " + root.transform.eulerAngles.y.ToString("F0", CultureInfo.InvariantCulture));
+                    Print(copy.Id, root.name + " " + root.transform.position + " heading " + (Math.Round(root.transform.eulerAngles.y) % 360));
                 break;
             default:
                 Print(copy.Id, "error: unknown command: " + line);

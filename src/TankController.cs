@@ -481,7 +481,7 @@ public class TankController : MonoBehaviour {
         if (currentWeapon.ammo > 0)
         {
             var barreldir = bar.TransformDirection(Vector3.forward);
-            GameObject shell =(GameObject) Instantiate(currentWeapon.bullet, currentWeapon.hardpoint.position, currentWeapon.hardpoint.rotation);
+            GameObject shell = ((Transform)Instantiate(currentWeapon.bullet, currentWeapon.hardpoint.position, currentWeapon.hardpoint.rotation)).gameObject;
 
             if (myPowerups.armorPiercing == true)
                 ((bullet)shell.GetComponent("bullet")).penetrationAbility = ((bullet)shell.GetComponent("bullet")).penetrationAbility + 20;

@@ -40,6 +40,23 @@ public sealed class Play
         return Run(copy + " type Name=" + name, copy + " click Direct Connect", "step 7");
     }
 
+    // Copy N asks for a tank and gets it, with its menu closed.
+    public string Spawn(string copy)
+    {
+        return Run(copy + " click Respawn", "step 60");
+    }
+
+    // Player P's tank as copy N has it.
+    public TankController Tank(string copy, string player)
+    {
+        return In(copy, () => Host.Copy(copy).Roots.Select(go => go.GetComponent<TankController>()).FirstOrDefault(t => t && t.ownerStr == player));
+    }
+
+    public GameObject Find(string copy, string name)
+    {
+        return In(copy, () => GameObject.Find(name));
+    }
+
     public List<string> Screen(string copy) { return Host.Copy(copy).Screen; }
 
     public string ScreenText(string copy) { return string.Join("\n", Screen(copy)); }
@@ -50,6 +67,11 @@ public sealed class Play
         T result = default;
         Host.Copy(copy).Run(() => result = read());
         return result;
+    }
+
+    public void Do(string copy, Action action)
+    {
+        Host.Copy(copy).Run(action);
     }
 
     public T Script<T>(string copy, string objectName) where T : Component
