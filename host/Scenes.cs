@@ -87,14 +87,15 @@ public static class Scenes
 
     static Transform MakeShell()
     {
-        GameObject shell = new GameObject("shell");
+        // Shells keep to a layer of their own, which DontGoThroughThings' rays leave out.
+        GameObject shell = new GameObject("shell") { layer = 8 };
         shell.AddComponent<Rigidbody>().mass = 1;
         shell.AddComponent<BoxCollider>().size = new Vector3(0.2f, 0.2f, 0.6f);
         bullet script = shell.AddComponent<bullet>();
         script.pen = pen;
         script.sparks = sparks;
         script.groundHitEffect = groundHit;
-        shell.AddComponent<DontGoThroughThings>().layerMask = -1;
+        shell.AddComponent<DontGoThroughThings>().layerMask = ~(1 << 8);
         return shell.transform;
     }
 
@@ -143,22 +144,18 @@ public static class Scenes
         controller.engineSound = new AudioClip { name = "engine" };
         Transform t = tank.transform;
 
-        Plate("frontPlate", t, new Vector3(0, 1, 2.9f), new Vector3(3, 1.2f, 0.2f), 200, "Front armor", "front", null);
-        Plate("rearPlate", t, new Vector3(0, 1, -2.9f), new Vector3(3, 1.2f, 0.2f), 40, "Rear armor", "rear", null);
-        Plate("leftPlate", t, new Vector3(-1.45f, 1, 0), new Vector3(0.1f, 1.2f, 5.6f), 80, "Left armor", "left", null);
-        Plate("rightPlate", t, new Vector3(1.45f, 1, 0), new Vector3(0.1f, 1.2f, 5.6f), 80, "Right armor", "right", null);
-        Plate("cockpit", t, new Vector3(0, 1, 2), new Vector3(2, 0.8f, 1), 30, "Cockpit", "cockpit", l => l.dieFromPenetration = true);
-        Plate("engine", t, new Vector3(0, 1, -2), new Vector3(2, 0.8f, 1), 30, "Engine", "engine", l => l.dieFromPenetration = l.flammable = true);
-        Plate("fuelTank", t, new Vector3(0.8f, 1, -0.5f), new Vector3(0.8f, 0.8f, 1.5f), 30, "Fuel leak", "fuel", l => l.fuelLeak = l.damageFromPenetration = l.flammable = true);
-        Plate("ammoRack", t, new Vector3(-0.8f, 1, -0.5f), new Vector3(0.8f, 0.8f, 1.5f), 30, "Ammo rack", "ammo", l => l.explodeFromPenetration = true);
-        Plate("turretRing", t, new Vector3(0, 1.7f, 0), new Vector3(1.6f, 0.2f, 1.6f), 30, "Turret jammed", "turret", l => l.turret = l.damageFromPenetration = true);
+        Plate("frontPlate", t, new Vector3(0, 1.1f, 2.9f), new Vector3(3, 1.8f, 0.2f), 200, "Front armor", "front", null);
+        Plate("rearPlate", t, new Vector3(0, 1.1f, -2.9f), new Vector3(3, 1.8f, 0.2f), 40, "Rear armor", "rear", null);
+        Plate("leftPlate", t, new Vector3(-1.45f, 1.1f, 0), new Vector3(0.1f, 1.8f, 5.6f), 80, "Left armor", "left", null);
+        Plate("rightPlate", t, new Vector3(1.45f, 1.1f, 0), new Vector3(0.1f, 1.8f, 5.6f), 80, "Right armor", "right", null);
+        Plate("cockpit", t, new Vector3(-0.7f, 1.2f, 2), new Vector3(1.2f, 0.8f, 1.2f), 30, "Cockpit", "cockpit", l => l.dieFromPenetration = true);
+        Plate("engine", t, new Vector3(0, 1.2f, -2.2f), new Vector3(2.4f, 0.8f, 1), 30, "Engine", "engine", l => l.dieFromPenetration = l.flammable = true);
+        Plate("fuelTank", t, new Vector3(0.8f, 1.2f, -0.6f), new Vector3(0.8f, 0.8f, 1.4f), 30, "Fuel leak", "fuel", l => l.fuelLeak = l.damageFromPenetration = l.flammable = true);
+        Plate("ammoRack", t, new Vector3(-0.8f, 1.2f, 0.4f), new Vector3(0.8f, 0.8f, 1.2f), 30, "Ammo rack", "ammo", l => l.explodeFromPenetration = true);
+        Plate("turretRing", t, new Vector3(0, 2.05f, 0), new Vector3(1.6f, 0.1f, 1.6f), 30, "Turret jammed", "turret", l => l.turret = l.damageFromPenetration = true);
 
-        GameObject turret = Plate("Turret", t, new Vector3(0, 1.8f, 0), new Vector3(2, 0.8f, 2.4f), 150, "Turret armor", "turretArmor", null);
+        GameObject turret = Plate("Turret", t, new Vector3(0, 2.1f, 0), new Vector3(2, 0.8f, 2.4f), 150, "Turret armor", "turretArmor", null);
         turret.GetComponent<BoxCollider>().center = new Vector3(0, 0.4f, 0);
-        turret.AddComponent<MeshFilter>().mesh = new Mesh { name = "turret" };
-        DisplayDamage display = turret.AddComponent<DisplayDamage>();
-        display.damageMesh = new Mesh { name = "turretDamaged" };
-        display.damageTarget = "turret";
         GameObject barrel = Plate("Barrel", turret.transform, new Vector3(0, 0.4f, 1.2f), new Vector3(0.3f, 0.3f, 3), 20, "Gun disabled", "gun", l => l.canShoot = l.damageFromPenetration = true);
         barrel.GetComponent<BoxCollider>().center = new Vector3(0, 0, 1.5f);
         barrel.AddComponent<AudioSource>();
@@ -168,7 +165,7 @@ public static class Scenes
         foreach (int side in new[] { -1, 1 })
         {
             string name = side < 0 ? "Left track" : "Right track";
-            GameObject track = Plate(side < 0 ? "Track_Left" : "Track_Right", t, new Vector3(1.8f * side, 0.5f, 0), new Vector3(0.6f, 0.8f, 6), 30, name, name,
+            GameObject track = Plate(side < 0 ? "Track_Left" : "Track_Right", t, new Vector3(1.8f * side, 0.4f, 0), new Vector3(0.6f, 0.8f, 6), 30, name, name,
                 l =>
                 {
                     l.damageFromPenetration = true;
@@ -177,8 +174,14 @@ public static class Scenes
                 });
             track.AddComponent<AudioSource>().pitch = 0.8f;
             foreach (float z in new[] { -2f, 2f })
-                Part("wheel", track.transform, new Vector3(0, 0, z)).AddComponent<WheelCollider>().radius = 0.6f;
+                Part("wheel", track.transform, new Vector3(0, 0.1f, z)).AddComponent<WheelCollider>().radius = 0.6f;
         }
+        // The left track's mesh shows its damage.
+        GameObject leftTrack = t.Find("Track_Left").gameObject;
+        leftTrack.AddComponent<MeshFilter>().mesh = new Mesh { name = "track" };
+        DisplayDamage display = leftTrack.AddComponent<DisplayDamage>();
+        display.damageMesh = new Mesh { name = "brokenTrack" };
+        display.damageTarget = "Left track";
 
         controller.weapons[0] = new Weapon
         {

@@ -206,7 +206,7 @@ public class DamageHandler : UnityEngine.MonoBehaviour
     bool mobilityDamaged = Boo.Lang.Runtime.RuntimeServices.op_Member("mobile", this.damageList);
     bool turretDamaged = Boo.Lang.Runtime.RuntimeServices.op_Member("turret", this.damageList);
     bool gunDamaged = Boo.Lang.Runtime.RuntimeServices.op_Member("canshoot", this.damageList);
-    bool fuelDamaged = Boo.Lang.Runtime.RuntimeServices.op_Member("fuel", this.damageList);
+    bool fuelDamaged = Boo.Lang.Runtime.RuntimeServices.op_Member("fuelleak", this.damageList);
     bool rightTrackDamaged = Boo.Lang.Runtime.RuntimeServices.op_Member("righttrack", this.damageList);
     bool leftTrackDamaged = Boo.Lang.Runtime.RuntimeServices.op_Member("lefttrack", this.damageList);
     if (mobilityDamaged && this.mobile)

@@ -61,11 +61,11 @@ namespace UnityEngine
         }
 
         // One step: forces, drag, then motion; the moment of inertia is that of its boxes' bounds about y.
-        internal void Integrate(float dt, IEnumerable<BoxCollider> boxes)
+        internal void Integrate(float dt, IEnumerable<Bounds> boxes)
         {
             if (!sleeping)
             {
-                Vector3 size = boxes.Aggregate(new Bounds(position, Vector3.zero), (all, box) => Encapsulate(all, box.bounds)).size;
+                Vector3 size = boxes.Aggregate(new Bounds(position, Vector3.zero), Encapsulate).size;
                 float inertia = mass * Math.Max(1, (size.x * size.x + size.z * size.z) / 12);
                 linear = (linear + force * (dt / mass)) * Math.Max(0, 1 - drag * dt);
                 angular = (angular + torque * (dt / inertia)) * Math.Max(0, 1 - angularDrag * dt);
@@ -249,16 +249,18 @@ namespace UnityEngine
             internal void Step(Game game)
             {
                 List<BoxCollider> boxes = Boxes(game).ToList();
+                Bounds[] bounds = boxes.Select(box => box.bounds).ToArray();
+                Object[] entities = boxes.Select(Entity).ToArray();
                 Dictionary<(Object, Object), Contact> now = new Dictionary<(Object, Object), Contact>();
                 for (int i = 0; i < boxes.Count; i++)
                     for (int j = i + 1; j < boxes.Count; j++)
                     {
                         BoxCollider a = boxes[i], b = boxes[j];
-                        Object ea = Entity(a), eb = Entity(b);
+                        Object ea = entities[i], eb = entities[j];
                         if (ReferenceEquals(ea, eb) || (!Awake(ea) && !Awake(eb)) || ignored.Contains((a, b))) continue;
                         var key = (ea, eb);
                         if (now.ContainsKey(key) || now.ContainsKey((eb, ea))) continue;
-                        Contact contact = Overlap(a, b);
+                        Contact contact = Overlap(a, bounds[i], b, bounds[j]);
                         if (contact != null) now[key] = contact;
                     }
                 foreach (var pair in touching)
@@ -276,15 +278,25 @@ namespace UnityEngine
                     if (!now.ContainsKey(pair.Key) && !now.ContainsKey((pair.Key.Item2, pair.Key.Item1)) && pair.Value.a && pair.Value.b)
                         Notify(pair.Value, "OnCollisionExit");
                 List<Rigidbody> bodies = game.objects.Where(go => go.Live).SelectMany(go => go.components).OfType<Rigidbody>().ToList();
-                Drive(game, bodies);
+                List<WheelCollider> wheels = game.objects.Where(go => go.Live).SelectMany(go => go.components).OfType<WheelCollider>().ToList();
+                Drive(wheels);
+                ILookup<Object, Bounds> boundsOf = Enumerable.Range(0, boxes.Count).ToLookup(i => entities[i], i => bounds[i]);
                 foreach (Rigidbody body in bodies)
-                    body.Integrate(Game.FrameTime, boxes.Where(box => box.attachedRigidbody == body));
+                    body.Integrate(Game.FrameTime, boundsOf[body]);
+                foreach (WheelCollider wheel in wheels.Where(w => w.attachedRigidbody))
+                    wheel.rpm = Speed(wheel, wheel.attachedRigidbody) / (2 * Mathf.PI * wheel.radius) * 60;
+            }
+
+            // The body's speed along its forward at the wheel.
+            static float Speed(WheelCollider wheel, Rigidbody body)
+            {
+                Vector3 centre = wheel.transform.position;
+                return Vector3.Dot(body.velocity + Vector3.Cross(body.angularVelocity, centre - body.position), body.transform.forward);
             }
 
             // Two world boxes that overlap: the point in the middle of the overlap, the normal from b to a.
-            static Contact Overlap(BoxCollider a, BoxCollider b)
+            static Contact Overlap(BoxCollider a, Bounds p, BoxCollider b, Bounds q)
             {
-                Bounds p = a.bounds, q = b.bounds;
                 Vector3 gap = p.center - q.center, reach = p.extents + q.extents;
                 float[] depth = { reach.x - Math.Abs(gap.x), reach.y - Math.Abs(gap.y), reach.z - Math.Abs(gap.z) };
                 if (depth.Min() <= 1e-4f) return null;
@@ -296,7 +308,7 @@ namespace UnityEngine
                 return new Contact { a = a, b = b, point = (min + max) / 2, normal = new Vector3(n[0], n[1], n[2]) };
             }
 
-            // Bodies that move into each other bounce apart, the lighter the more.
+            // Bodies that move into each other stop doing so, the lighter giving way the more.
             static void Respond(Contact contact)
             {
                 Rigidbody ra = contact.a.attachedRigidbody, rb = contact.b.attachedRigidbody;
@@ -304,7 +316,7 @@ namespace UnityEngine
                 Vector3 relative = (ra ? ra.velocity : Vector3.zero) - (rb ? rb.velocity : Vector3.zero);
                 float closing = Vector3.Dot(relative, contact.normal);
                 if (closing >= 0 || inverseA + inverseB == 0) return;
-                Vector3 impulse = contact.normal * (-1.5f * closing / (inverseA + inverseB));
+                Vector3 impulse = contact.normal * (-closing / (inverseA + inverseB));
                 if (ra) ra.Push(impulse);
                 if (rb) rb.Push(-impulse);
             }
@@ -327,23 +339,22 @@ namespace UnityEngine
 
             // A wheel is grounded while another body's box lies within its radius below its centre. A grounded
             // wheel pushes its body along the body's forward and brakes it; the body then keeps to its forward
-            // and its turn about its up axis.
-            static void Drive(Game game, List<Rigidbody> bodies)
+            // and its turn about its up axis. A wheel's rpm follows its body's speed at the end of the step.
+            static void Drive(List<WheelCollider> wheels)
             {
                 HashSet<Rigidbody> grounded = new HashSet<Rigidbody>();
-                foreach (WheelCollider wheel in game.objects.Where(go => go.Live).SelectMany(go => go.components).OfType<WheelCollider>().ToList())
+                foreach (WheelCollider wheel in wheels)
                 {
                     Rigidbody body = wheel.attachedRigidbody;
                     if (!body) continue;
-                    Vector3 centre = wheel.transform.position, forward = body.transform.forward, up = body.transform.up;
+                    Vector3 centre = wheel.transform.position, up = body.transform.up;
                     wheel.isGrounded = Physics.RaycastAll(centre, -wheel.transform.up, wheel.radius).Any(hit => hit.rigidbody != body);
-                    float speed = Vector3.Dot(body.velocity + Vector3.Cross(body.angularVelocity, centre - body.position), forward);
-                    wheel.rpm = speed / (2 * Mathf.PI * wheel.radius) * 60;
                     if (!wheel.isGrounded) continue;
                     grounded.Add(body);
+                    float speed = Speed(wheel, body);
                     float brake = Math.Min(wheel.brakeTorque / wheel.radius, Math.Abs(speed) * body.mass / Game.FrameTime);
                     float push = wheel.motorTorque / wheel.radius - Math.Sign(speed) * brake;
-                    if (push != 0) body.AddForceAtPosition(forward * push, centre - up * Vector3.Dot(centre - body.position, up));
+                    if (push != 0) body.AddForceAtPosition(body.transform.forward * push, centre - up * Vector3.Dot(centre - body.position, up));
                 }
                 foreach (Rigidbody body in grounded)
                 {
