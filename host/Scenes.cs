@@ -61,7 +61,7 @@ public static class Scenes
             spawner.crate = crates[i];
             spawner.maxCrates = 3;
             spawner.spawnRadius = 20;
-            spawner.spawnDelay = 5;
+            spawner.spawnDelay = 10;
         }
         GameObject shed = Part("shed", null, new Vector3(0, 0, 120));
         shed.AddComponent<Rigidbody>().mass = 1000;
