@@ -218,12 +218,21 @@ public class CombatTests
     }
 
     [Fact]
+    public void AShellDoesNotSlipThroughTheShedItBreaksIt()
+    {
+        Play play = Play.Solo(out TankController tank);
+        Place(tank, new Vector3(0, 0, 101), 0);
+        Transform barrel = tank.transform.Find("Turret").Find("Barrel");
+        barrel.rotation = Quaternion.LookRotation(new Vector3(0, 1, 120) - barrel.position, Vector3.up);
+        play.Run("step 2", "1 press Fire", "step 10");
+        Assert.Equal(3, play.Run("1 look").Split('\n').Count(line => line.StartsWith("[1] piece")));
+    }
+
+    [Fact]
     public void ATankThatDrivesIntoTheShedBreaksItIntoPieces()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Spawn("1");
-        Place(play.Tank("1", "0"), new Vector3(0, 0, 110), 0);
+        Play play = Play.Solo(out TankController tank);
+        Place(tank, new Vector3(0, 0, 110), 0);
         Assert.DoesNotContain("piece", play.Run("1 look"));
         play.Run("1 hold Vertical=1", "step 150");
         Assert.Equal(3, play.Run("1 look").Split('\n').Count(line => line.StartsWith("[1] piece")));

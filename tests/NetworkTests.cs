@@ -72,9 +72,7 @@ public class NetworkTests
     [Fact]
     public void AJoiningPlayerGetsTheLevelAndNamesItselfALeavingOneFreesItsSlot()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Join("2", "Bob");
+        Play play = Play.Pair();
         Assert.Contains("Terrain", play.Run("2 look"));
         Assert.Equal("Kills:\nAlice: 0\nBob: 0\n", play.Script<spawnscript>("1", "code").scoreboard);
         Assert.Equal("Kills:\nAlice: 0\nBob: 0\n", play.Script<spawnscript>("2", "code").scoreboard);
@@ -88,9 +86,7 @@ public class NetworkTests
     [Fact]
     public void MenuButtonTogglesTheInGameMenuCloseHidesItDisconnectLeaves()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Join("2", "Bob");
+        Play play = Play.Pair();
         Assert.Contains("Ping to first player: 0", play.Screen("1"));
         play.Run("1 press Menu", "2 click Close", "step 2");
         Assert.Empty(play.Screen("1"));
@@ -105,9 +101,7 @@ public class NetworkTests
     [Fact]
     public void ChatGoesThroughTheServerToEveryoneAndShowsTheLastThreeFor10Seconds()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Join("2", "Bob");
+        Play play = Play.Pair();
         play.Join("3", "Carol");
         play.Run("2 press Chat", "step 1", "2 type chat=hello", "step 1", "2 press Chat", "step 3");
         foreach (string copy in new[] { "1", "2", "3" })
@@ -121,9 +115,7 @@ public class NetworkTests
     [Fact]
     public void AServerThatDisconnectsDropsItsClientsToTheMenu()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Join("2", "Bob");
+        Play play = Play.Pair();
         play.Run("1 click Disconnect", "step 3");
         Assert.Contains("[Start Server]", play.Screen("1"));
         Assert.Contains("[Start Server]", play.Screen("2"));

@@ -12,9 +12,7 @@ public class PickupTests
     [Fact]
     public void DrivingIntoACrateGivesItsContentsOnEveryCopyRemovesItAndTheSpawnerReplacesIt()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Join("2", "Bob");
+        Play play = Play.Pair();
         play.Spawn("2");
         TankController onServer = play.Tank("1", "1"), onClient = play.Tank("2", "1");
         string[] labels = { "Armor piercing ammo", "High impact ammo", "Improved engine", "Extra armor" };
@@ -44,9 +42,7 @@ public class PickupTests
     [Fact]
     public void EngineAndArmorPowerUpsApplyOnceOnEveryCopy()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Join("2", "Bob");
+        Play play = Play.Pair();
         play.Spawn("2");
         TankController onServer = play.Tank("1", "1");
         play.Do("1", () =>

@@ -20,6 +20,25 @@ public sealed class Play
         UnityEngine.Random.seed = 1;
     }
 
+    // Alice serves on copy 1 and Bob joins on copy 2.
+    public static Play Pair()
+    {
+        Play play = new Play();
+        play.Serve("1", "Alice");
+        play.Join("2", "Bob");
+        return play;
+    }
+
+    // Alice serves on copy 1 and drives her own tank.
+    public static Play Solo(out TankController tank)
+    {
+        Play play = new Play();
+        play.Serve("1", "Alice");
+        play.Spawn("1");
+        tank = play.Tank("1", "0");
+        return play;
+    }
+
     // Runs the commands and returns what they printed.
     public string Run(params string[] lines)
     {

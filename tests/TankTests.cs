@@ -4,14 +4,6 @@ using Xunit;
 
 public class TankTests
 {
-    static Play TwoPlayers()
-    {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Join("2", "Bob");
-        return play;
-    }
-
     static float Torque(TankController tank, string track)
     {
         return ((WheelCollider)tank.transform.Find(track).GetComponentInChildren(typeof(WheelCollider))).motorTorque;
@@ -20,7 +12,7 @@ public class TankTests
     [Fact]
     public void RespawnQueuesASpawnAndTheTankAppearsOnTheTerrainOwnedWithTheCamera()
     {
-        Play play = TwoPlayers();
+        Play play = Play.Pair();
         play.Run("2 click Respawn", "step 3");
         Assert.Contains("Respawning... 1", play.Screen("2"));
         play.Run("step 60");
@@ -35,9 +27,7 @@ public class TankTests
     [Fact]
     public void RespawnWithALiveTankBlowsItUpAndCostsAKill()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Spawn("1");
+        Play play = Play.Solo(out _);
         play.Run("1 press Menu", "step 1", "1 click Respawn", "step 60");
         Assert.Contains("wreck(Clone)", play.Run("1 look"));
         Assert.Equal(-1, play.Script<spawnscript>("1", "code").players[0].frags);
@@ -47,7 +37,7 @@ public class TankTests
     [Fact]
     public void TheHudShowsOnTheOwnersScreenOnly()
     {
-        Play play = TwoPlayers();
+        Play play = Play.Pair();
         play.Spawn("2");
         Assert.Equal(new[] { "Powerups:", "Cannon: 50 \nFuel: 100\nRepair kits: 3\nDamage:\nNone" }, play.Screen("2"));
         Assert.DoesNotContain("Powerups:", play.Screen("1"));
@@ -56,7 +46,7 @@ public class TankTests
     [Fact]
     public void TabShowsTheScoreboard()
     {
-        Play play = TwoPlayers();
+        Play play = Play.Pair();
         play.Spawn("2");
         play.Run("2 hold Tab", "step 1");
         Assert.Equal("Kills:\nAlice: 0\nBob: 0\n", play.Screen("2")[0]);
@@ -67,7 +57,7 @@ public class TankTests
     [Fact]
     public void DrivingMovesTheTankOnEveryCopyRaisesTheEnginePitchAndBurnsFuel()
     {
-        Play play = TwoPlayers();
+        Play play = Play.Pair();
         play.Spawn("2");
         Vector3 start = play.Tank("1", "1").transform.position;
         play.Run("2 hold Vertical=1", "step 50");
@@ -81,10 +71,7 @@ public class TankTests
     [Fact]
     public void TrackTorqueSplitsTheSteeringClampsItAndStopsForDamageOrNoFuel()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Spawn("1");
-        TankController tank = play.Tank("1", "0");
+        Play play = Play.Solo(out TankController tank);
         DamageHandler handler = tank.gameObject.GetComponent<DamageHandler>();
         play.Run("1 hold Vertical=1", "1 hold Horizontal=1", "step 2");
         Assert.Equal((25000f, 0f), (Torque(tank, "Track_Left"), Torque(tank, "Track_Right")));
@@ -105,10 +92,7 @@ public class TankTests
     [Fact]
     public void TheTankKeepsToItsTopSpeed()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Spawn("1");
-        TankController tank = play.Tank("1", "0");
+        Play play = Play.Solo(out TankController tank);
         play.Run("1 hold Vertical=1", "step 300");
         float speed = tank.rigidbody.velocity.magnitude;
         Assert.InRange(speed, tank.maxSpeed - 1, tank.maxSpeed + 1);
@@ -117,10 +101,7 @@ public class TankTests
     [Fact]
     public void TheMouseTurnsTheTurretAndLiftsTheBarrelWithinItsLimitsUnlessTheTurretIsJammed()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Spawn("1");
-        TankController tank = play.Tank("1", "0");
+        Play play = Play.Solo(out TankController tank);
         Transform turret = tank.transform.Find("Turret"), barrel = turret.Find("Barrel");
         play.Run("1 hold Mouse X=1", "1 hold Mouse Y=1", "step 100");
         Assert.InRange(turret.localEulerAngles.y, 20, 340);
@@ -137,7 +118,7 @@ public class TankTests
     [Fact]
     public void FireShootsAShellOnEveryCopyAndTheServerKeepsTheReloadTime()
     {
-        Play play = TwoPlayers();
+        Play play = Play.Pair();
         play.Spawn("2");
         play.Run("2 press Fire", "step 3");
         Assert.Equal(49, play.Tank("1", "1").weapons[0].ammo);
@@ -156,10 +137,7 @@ public class TankTests
     [Fact]
     public void AShotIsRefusedWhileLoadingWithTheGunDisabledOrWithoutAmmo()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Spawn("1");
-        TankController tank = play.Tank("1", "0");
+        Play play = Play.Solo(out TankController tank);
         play.Run("1 press Fire", "step 2", "1 press Fire", "step 2");
         Assert.Equal(49, tank.weapons[0].ammo);
         play.Run("step 150");
@@ -176,7 +154,7 @@ public class TankTests
     [Fact]
     public void PowerUpsMakeAStrongerAndHarderHittingShell()
     {
-        Play play = TwoPlayers();
+        Play play = Play.Pair();
         play.Spawn("2");
         TankController onServer = play.Tank("1", "1");
         play.Do("1", () => { onServer.OnGotPowerup("armorpiercing"); onServer.OnGotPowerup("highimpact"); });
@@ -191,7 +169,7 @@ public class TankTests
     [Fact]
     public void NextWeaponCyclesTheWeaponsAndZoomNarrowsTheView()
     {
-        Play play = TwoPlayers();
+        Play play = Play.Pair();
         play.Spawn("2");
         foreach (string copy in new[] { "1", "2" })
         {
@@ -212,7 +190,7 @@ public class TankTests
     [Fact]
     public void ALeavingPlayersTankBlowsUp()
     {
-        Play play = TwoPlayers();
+        Play play = Play.Pair();
         play.Spawn("2");
         play.Run("2 press Menu", "step 1", "2 click Disconnect", "step 3");
         Assert.Null(play.Tank("1", "1"));
@@ -222,10 +200,7 @@ public class TankTests
     [Fact]
     public void TheCameraLeavesTheTankAtDeathAndLooksAtTheWreck()
     {
-        Play play = new Play();
-        play.Serve("1", "Alice");
-        play.Spawn("1");
-        TankController tank = play.Tank("1", "0");
+        Play play = Play.Solo(out TankController tank);
         play.Do("1", tank.gameObject.GetComponent<DamageHandler>().Die);
         play.Run("step 2");
         Transform camera = play.Find("1", "camera").transform;
@@ -237,7 +212,7 @@ public class TankTests
     [Fact]
     public void ClientsInterpolateTheStreamAndExtrapolateBrieflyWhenItStops()
     {
-        Play play = TwoPlayers();
+        Play play = Play.Pair();
         play.Spawn("1");
         play.Run("1 hold Vertical=1", "step 50");
         TankController onServer = play.Tank("1", "0"), onClient = play.Tank("2", "0");

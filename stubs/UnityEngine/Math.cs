@@ -8,12 +8,6 @@ namespace UnityEngine
     {
         public float x;
         public float y;
-
-        public Vector2(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-        }
     }
 
     public struct Vector3
@@ -208,8 +202,6 @@ namespace UnityEngine
             return q;
         }
 
-        public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
-
         public void SetLookRotation(Vector3 view, Vector3 up)
         {
             this = LookRotation(view, up);
@@ -287,7 +279,6 @@ namespace UnityEngine
         public static float Abs(float f) { return Math.Abs(f); }
         public static float Min(float a, float b) { return Math.Min(a, b); }
         public static int Min(int a, int b) { return Math.Min(a, b); }
-        public static float Max(float a, float b) { return Math.Max(a, b); }
         public static int Max(int a, int b) { return Math.Max(a, b); }
         public static float Clamp(float value, float min, float max) { return Math.Max(min, Math.Min(max, value)); }
         // Halves go to the even number, as in Unity.

@@ -71,12 +71,10 @@ namespace UnityEngine
         }
 
         public bool isWriting { get; }
-        public bool isReading { get { return !isWriting; } }
 
         public void Serialize(ref Vector3 value) { Pass(ref value); }
         public void Serialize(ref Quaternion value) { Pass(ref value); }
         public void Serialize(ref int value) { Pass(ref value); }
-        public void Serialize(ref float value) { Pass(ref value); }
 
         void Pass<T>(ref T value)
         {

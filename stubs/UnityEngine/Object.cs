@@ -37,17 +37,10 @@ namespace UnityEngine
 
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && IsNull(this); }
         public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
-        public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
             return Serializer.Instantiate(original, position, rotation, null);
-        }
-
-        public static Object Instantiate(Object original)
-        {
-            Transform source = original is GameObject go ? go.transform : ((Component)original).transform;
-            return Serializer.Instantiate(original, source.position, source.rotation, null);
         }
 
         // Takes effect at the end of the frame.
@@ -80,10 +73,6 @@ namespace UnityEngine
             game = Game.Current;
             Attach(new Transform());
             game?.objects.Add(this);
-        }
-
-        public GameObject() : this("New Game Object")
-        {
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
@@ -153,7 +142,6 @@ namespace UnityEngine
         public Collider collider { get { return owner.collider; } }
         public AudioSource audio { get { return owner.audio; } }
         public NetworkView networkView { get { return owner.networkView; } }
-        public string tag { get { return owner.tag; } }
 
         // The active flag of its object.
         public bool active
@@ -186,7 +174,6 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled = true;
     }
 
     public class MonoBehaviour : Behaviour

@@ -27,7 +27,6 @@ namespace UnityEngine
         public Vector3 localEulerAngles
         {
             get { return localRot.eulerAngles; }
-            set { localRot = Quaternion.Euler(value); }
         }
 
         public Vector3 position
