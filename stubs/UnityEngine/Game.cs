@@ -126,28 +126,24 @@ namespace UnityEngine
             Network.Progress(this);
             foreach (Action message in due) Guard(message);
             due = new List<Action>();
-            foreach (MonoBehaviour script in Scripts())
-                if (!script.started)
-                {
-                    script.started = true;
-                    Messages.Call(script, "Start");
-                }
-            Broadcast("FixedUpdate");
+            foreach (MonoBehaviour script in Scripts()) Begin(script);
+            Tick("FixedUpdate");
             physics.Step(this);
-            Broadcast("Update");
+            Tick("Update");
             foreach (Scheduled call in invokes.Where(i => i.time <= Time.time).ToList())
             {
                 invokes.Remove(call);
-                if (!call.target.destroyed) Messages.Call(call.target, call.method);
+                if (!call.target.destroyed && !Messages.Call(call.target, call.method))
+                    Log.Add("Trying to Invoke method: " + call.target.GetType().Name + "." + call.method + " couldn't be called.");
             }
             gui.Begin(this);
-            Broadcast("OnGUI");
+            Tick("OnGUI");
             Screen = gui.lines;
             click = null;
             typed.Clear();
             Network.Serialize(this);
             EndFrame();
-            foreach (string name in pressed) held.Remove(name);
+            foreach (string name in pressed) Release(name);
             pressed.Clear();
         }
 
@@ -163,10 +159,31 @@ namespace UnityEngine
             Log.Add(e.GetType().Name + ": " + e.Message + " " + e.StackTrace?.Split('\n').FirstOrDefault()?.Trim());
         }
 
-        // The scripts of the running objects, in the order that they were made.
+        // The scripts of the running objects, in the order that they were made; those of an object made inactive
+        // wake when it is first active here.
         internal List<MonoBehaviour> Scripts()
         {
-            return objects.Where(go => go.Live).SelectMany(go => go.components).OfType<MonoBehaviour>().Where(s => s.awoken).ToList();
+            List<MonoBehaviour> scripts = objects.Where(go => go.Live).SelectMany(go => go.components).OfType<MonoBehaviour>().ToList();
+            foreach (MonoBehaviour script in scripts.Where(s => !s.awoken && building == 0)) Awake(script);
+            return scripts.Where(s => s.awoken).ToList();
+        }
+
+        // Start comes before a script's first FixedUpdate, Update or OnGUI.
+        void Begin(MonoBehaviour script)
+        {
+            if (script.started) return;
+            script.started = true;
+            Messages.Call(script, "Start");
+        }
+
+        void Tick(string message)
+        {
+            foreach (MonoBehaviour script in Scripts())
+            {
+                if (Messages.Find(script.GetType(), message) == null) continue;
+                Begin(script);
+                Messages.Call(script, message);
+            }
         }
 
         internal void Broadcast(string message, params object[] args)
@@ -214,7 +231,7 @@ namespace UnityEngine
             foreach (Component component in go.components)
             {
                 component.destroyed = true;
-                if (component is NetworkView view && view.id != null) views.Remove(view.id);
+                if (component is NetworkView view && view.id != null && views.TryGetValue(view.id, out NetworkView held) && held == view) views.Remove(view.id);
             }
             objects.Remove(go);
         }
@@ -231,6 +248,11 @@ namespace UnityEngine
         {
             if (!additive)
                 foreach (GameObject go in objects.Where(o => o.transform.parent == null && !o.keep).ToList()) DestroyNow(go);
+            if (!Levels.ContainsKey(index))
+            {
+                Log.Add("Level " + index + " couldn't be loaded because it has not been added to the build settings.");
+                return;
+            }
             int first = objects.Count;
             building++;
             try { Levels[index](); }

@@ -118,6 +118,13 @@ namespace UnityEngine
 
         public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
+        // Of length 1, against the drift of many products.
+        internal Quaternion Normalized()
+        {
+            float length = (float)Math.Sqrt(Dot(this, this));
+            return length > 0 ? new Quaternion(x / length, y / length, z / length, w / length) : this;
+        }
+
         public static Quaternion Inverse(Quaternion q)
         {
             float norm = Dot(q, q);
@@ -164,10 +171,12 @@ namespace UnityEngine
             }
         }
 
+        // From 0 up to 360.
         static float Degrees(float radians)
         {
             float degrees = radians * Mathf.Rad2Deg % 360;
-            return degrees < 0 ? degrees + 360 : degrees;
+            if (degrees < 0) degrees += 360;
+            return degrees >= 360 ? 0 : degrees;
         }
 
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
@@ -223,9 +232,7 @@ namespace UnityEngine
                 wa = (float)Math.Sin((1 - t) * angle) / sin;
                 wb = (float)Math.Sin(t * angle) / sin;
             }
-            Quaternion q = new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-            float length = (float)Math.Sqrt(Dot(q, q));
-            return length > 0 ? new Quaternion(q.x / length, q.y / length, q.z / length, q.w / length) : q;
+            return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb).Normalized();
         }
     }
 

@@ -216,11 +216,12 @@ namespace UnityEngine
             {
                 Session.byPort.Remove(session.port);
                 foreach (Game client in session.clients)
-                {
-                    client.session = null;
-                    client.peerType = NetworkPeerType.Disconnected;
-                    Post(client, null, () => client.Broadcast("OnDisconnectedFromServer", NetworkDisconnection.LostConnection));
-                }
+                    Post(client, null, () =>
+                    {
+                        client.session = null;
+                        client.peerType = NetworkPeerType.Disconnected;
+                        client.Broadcast("OnDisconnectedFromServer", NetworkDisconnection.Disconnected);
+                    });
             }
             else
             {

@@ -14,16 +14,25 @@ namespace UnityEngine
         Vector3 linear, angular, force, torque;
         internal bool sleeping;
 
+        // Setting a velocity wakes the body.
         public Vector3 velocity
         {
             get { return linear; }
-            set { linear = value; }
+            set
+            {
+                linear = value;
+                sleeping = false;
+            }
         }
 
         public Vector3 angularVelocity
         {
             get { return angular; }
-            set { angular = value; }
+            set
+            {
+                angular = value;
+                sleeping = false;
+            }
         }
 
         public Vector3 position
@@ -70,7 +79,7 @@ namespace UnityEngine
                 linear = (linear + force * (dt / mass)) * Math.Max(0, 1 - drag * dt);
                 angular = (angular + torque * (dt / inertia)) * Math.Max(0, 1 - angularDrag * dt);
                 position += linear * dt;
-                rotation = Quaternion.AngleAxis(angular.magnitude * dt * Mathf.Rad2Deg, angular) * rotation;
+                rotation = (Quaternion.AngleAxis(angular.magnitude * dt * Mathf.Rad2Deg, angular) * rotation).Normalized();
             }
             force = torque = Vector3.zero;
         }
@@ -171,7 +180,8 @@ namespace UnityEngine
         public float distance;
 
         public Collider collider { get; internal set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
+        // The body's transform, else the collider's.
+        public Transform transform { get { return rigidbody ? rigidbody.transform : collider?.transform; } }
         public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
@@ -352,7 +362,8 @@ namespace UnityEngine
                     if (!wheel.isGrounded) continue;
                     grounded.Add(body);
                     float speed = Speed(wheel, body);
-                    float brake = Math.Min(wheel.brakeTorque / wheel.radius, Math.Abs(speed) * body.mass / Game.FrameTime);
+                    int share = wheels.Count(w => w.attachedRigidbody == body);
+                    float brake = Math.Min(Math.Max(0, wheel.brakeTorque) / wheel.radius, Math.Abs(speed) * body.mass / Game.FrameTime / share);
                     float push = wheel.motorTorque / wheel.radius - Math.Sign(speed) * brake;
                     if (push != 0) body.AddForceAtPosition(body.transform.forward * push, centre - up * Vector3.Dot(centre - body.position, up));
                 }

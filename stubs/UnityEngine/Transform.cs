@@ -90,12 +90,12 @@ namespace UnityEngine
         // Turns about an axis of its own.
         public void Rotate(Vector3 axis, float angle)
         {
-            localRot = localRot * Quaternion.AngleAxis(angle, axis);
+            localRot = (localRot * Quaternion.AngleAxis(angle, axis)).Normalized();
         }
 
         public void Rotate(Vector3 eulerAngles)
         {
-            localRot = localRot * Quaternion.Euler(eulerAngles);
+            localRot = (localRot * Quaternion.Euler(eulerAngles)).Normalized();
         }
 
         public void LookAt(Transform target)
