@@ -1,5 +1,6 @@
 // Stand-in for Unity's physics (Unity is not served here), plain: boxes only, no gravity. Bodies integrate forces;
-// overlapping boxes send OnCollisionEnter/Exit and push apart; wheels drive their bodies; rays hit boxes.
+// overlapping boxes send OnCollisionEnter/Exit and stop moving into each other; wheels drive their bodies; rays
+// hit boxes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
