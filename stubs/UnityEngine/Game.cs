@@ -125,7 +125,6 @@ namespace UnityEngine
         {
             Network.Progress(this);
             foreach (Action message in due) Guard(message);
-            due = new List<Action>();
             foreach (MonoBehaviour script in Scripts()) Begin(script);
             Tick("FixedUpdate");
             physics.Step(this);

@@ -259,7 +259,8 @@ namespace UnityEngine
 
             internal void Step(Game game)
             {
-                List<BoxCollider> boxes = Boxes(game).ToList();
+                List<Component> live = game.objects.Where(go => go.Live).SelectMany(go => go.components).ToList();
+                List<BoxCollider> boxes = live.OfType<BoxCollider>().ToList();
                 Bounds[] bounds = boxes.Select(box => box.bounds).ToArray();
                 Object[] entities = boxes.Select(Entity).ToArray();
                 Dictionary<(Object, Object), Contact> now = new Dictionary<(Object, Object), Contact>();
@@ -288,8 +289,8 @@ namespace UnityEngine
                 foreach (var pair in before)
                     if (!now.ContainsKey(pair.Key) && !now.ContainsKey((pair.Key.Item2, pair.Key.Item1)) && pair.Value.a && pair.Value.b)
                         Notify(pair.Value, "OnCollisionExit");
-                List<Rigidbody> bodies = game.objects.Where(go => go.Live).SelectMany(go => go.components).OfType<Rigidbody>().ToList();
-                List<WheelCollider> wheels = game.objects.Where(go => go.Live).SelectMany(go => go.components).OfType<WheelCollider>().ToList();
+                List<Rigidbody> bodies = live.OfType<Rigidbody>().ToList();
+                List<WheelCollider> wheels = live.OfType<WheelCollider>().ToList();
                 Drive(wheels);
                 ILookup<Object, Bounds> boundsOf = Enumerable.Range(0, boxes.Count).ToLookup(i => entities[i], i => bounds[i]);
                 foreach (Rigidbody body in bodies)
@@ -354,6 +355,7 @@ namespace UnityEngine
             static void Drive(List<WheelCollider> wheels)
             {
                 HashSet<Rigidbody> grounded = new HashSet<Rigidbody>();
+                Dictionary<Rigidbody, int> wheelsOf = wheels.Where(w => w.attachedRigidbody).GroupBy(w => w.attachedRigidbody).ToDictionary(g => g.Key, g => g.Count());
                 foreach (WheelCollider wheel in wheels)
                 {
                     Rigidbody body = wheel.attachedRigidbody;
@@ -363,8 +365,7 @@ namespace UnityEngine
                     if (!wheel.isGrounded) continue;
                     grounded.Add(body);
                     float speed = Speed(wheel, body);
-                    int share = wheels.Count(w => w.attachedRigidbody == body);
-                    float brake = Math.Min(Math.Max(0, wheel.brakeTorque) / wheel.radius, Math.Abs(speed) * body.mass / Game.FrameTime / share);
+                    float brake = Math.Min(Math.Max(0, wheel.brakeTorque) / wheel.radius, Math.Abs(speed) * body.mass / Game.FrameTime / wheelsOf[body]);
                     float push = wheel.motorTorque / wheel.radius - Math.Sign(speed) * brake;
                     if (push != 0) body.AddForceAtPosition(body.transform.forward * push, centre - up * Vector3.Dot(centre - body.position, up));
                 }
