@@ -221,10 +221,15 @@ namespace UnityEngine
         // The active boxes in the layer mask along the ray, in no set order.
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layerMask)
         {
+            return Cast(Boxes(Game.Current), origin, direction, distance, layerMask);
+        }
+
+        static RaycastHit[] Cast(IEnumerable<BoxCollider> boxes, Vector3 origin, Vector3 direction, float distance, int layerMask)
+        {
             Vector3 d = direction.normalized;
             List<RaycastHit> hits = new List<RaycastHit>();
             if (d == Vector3.zero) return hits.ToArray();
-            foreach (BoxCollider box in Boxes(Game.Current))
+            foreach (BoxCollider box in boxes)
                 if ((layerMask & (1 << box.gameObject.layer)) != 0 && box.Hit(origin, d, out float at, out Vector3 normal) && at <= distance)
                     hits.Add(new RaycastHit { collider = box, point = origin + d * at, normal = normal, distance = at });
             return hits.ToArray();
@@ -291,7 +296,7 @@ namespace UnityEngine
                         Notify(pair.Value, "OnCollisionExit");
                 List<Rigidbody> bodies = live.OfType<Rigidbody>().ToList();
                 List<WheelCollider> wheels = live.OfType<WheelCollider>().ToList();
-                Drive(wheels);
+                Drive(wheels, boxes);
                 ILookup<Object, Bounds> boundsOf = Enumerable.Range(0, boxes.Count).ToLookup(i => entities[i], i => bounds[i]);
                 foreach (Rigidbody body in bodies)
                     body.Integrate(Game.FrameTime, boundsOf[body]);
@@ -352,7 +357,7 @@ namespace UnityEngine
             // A wheel is grounded while another body's box lies within its radius below its centre. A grounded
             // wheel pushes its body along the body's forward and brakes it; the body then keeps to its forward
             // and its turn about its up axis. A wheel's rpm follows its body's speed at the end of the step.
-            static void Drive(List<WheelCollider> wheels)
+            static void Drive(List<WheelCollider> wheels, List<BoxCollider> boxes)
             {
                 HashSet<Rigidbody> grounded = new HashSet<Rigidbody>();
                 Dictionary<Rigidbody, int> wheelsOf = wheels.Where(w => w.attachedRigidbody).GroupBy(w => w.attachedRigidbody).ToDictionary(g => g.Key, g => g.Count());
@@ -361,7 +366,7 @@ namespace UnityEngine
                     Rigidbody body = wheel.attachedRigidbody;
                     if (!body) continue;
                     Vector3 centre = wheel.transform.position, up = body.transform.up;
-                    wheel.isGrounded = Physics.RaycastAll(centre, -wheel.transform.up, wheel.radius).Any(hit => hit.rigidbody != body);
+                    wheel.isGrounded = Cast(boxes, centre, -wheel.transform.up, wheel.radius, -1).Any(hit => hit.rigidbody != body);
                     if (!wheel.isGrounded) continue;
                     grounded.Add(body);
                     float speed = Speed(wheel, body);
