@@ -110,7 +110,7 @@ public class CombatTests
         TankController bob = play.Tank("1", "1");
         play.Do("1", () =>
         {
-            foreach (string plate in new[] { "fuelTank", "turretRing", "Track_Left", "Track_Right" })
+            foreach (string plate in new[] { "fuelTank", "Turret", "turretRing", "Track_Left", "Track_Right" })
                 ((DamageListener)bob.transform.Find(plate).GetComponent(typeof(DamageListener))).GlancingHit();
             ((DamageListener)bob.transform.Find("Turret").Find("Barrel").GetComponent(typeof(DamageListener))).GlancingHit();
         });
@@ -119,8 +119,10 @@ public class CombatTests
         Assert.Equal((false, false, false, false), (onClient.turretMobile, onClient.canShoot, onClient.leftTrackMobile, onClient.rightTrackMobile));
         Assert.Equal(0.3f, onClient.fuelConsumption, 5);
         Assert.Equal("Fuel leak", onClient.damageNames[0]);
-        foreach (string copy in new[] { "1", "2" }) Handler(play, copy, "1").repairKits = 5;
-        play.Run("2 press Repair", "step 2600");
+        foreach (string copy in new[] { "1", "2" }) Handler(play, copy, "1").repairKits = 6;
+        play.Run("2 press Repair", "step 3100");
+        Assert.Equal("Cannon: 50 \nFuel: 100\nRepair kits: 0\nDamage:\nNone", play.Screen("2")[1]);
+        Assert.DoesNotContain(play.Screen("2"), line => line.StartsWith("Repairing"));
         Assert.Equal((true, true, true, true), (onClient.turretMobile, onClient.canShoot, onClient.leftTrackMobile, onClient.rightTrackMobile));
         Assert.Equal(0.1f, onClient.fuelConsumption, 5);
         Assert.Equal(0, onClient.damageList.length);

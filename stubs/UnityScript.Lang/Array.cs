@@ -27,5 +27,10 @@ namespace UnityScript.Lang
             InnerList.Add(value);
             return Count;
         }
+
+        // An Array holds any value, null too; CollectionBase would refuse null on RemoveAt.
+        protected override void OnValidate(object value)
+        {
+        }
     }
 }
