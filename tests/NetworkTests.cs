@@ -55,7 +55,7 @@ public class NetworkTests
     public void StartServerLoadsHillsServesRegistersAndScoresItsOwnPlayer()
     {
         Play play = new Play();
-        play.Run("1 type Kills to win=3");
+        play.Run("1 type Kills to win=3", "1 type Server name=Hilltop");
         play.Serve("1", "Alice");
         Assert.Equal("Connection status: Server!", play.Screen("1")[0]);
         Assert.Contains("Terrain", play.Run("1 look"));
@@ -66,7 +66,7 @@ public class NetworkTests
         play.Host.Copy("2");
         // A menu that opens after the server registered lists it without Find servers.
         play.Run("step 1");
-        Assert.Contains("Tank Shock Server / 1 players", play.Screen("2"));
+        Assert.Contains("Hilltop / 1 players", play.Screen("2"));
     }
 
     [Fact]
