@@ -145,7 +145,14 @@ public class Menu : MonoBehaviour
 			connectToIP = GUILayout.TextField(connectToIP, GUILayout.Width(150f));
 			GUILayout.Label("Port:");
 			// The port is parsed from the text field every frame the menu is drawn.
-			connectPort = UnityBuiltins.parseInt(GUILayout.TextField(connectPort.ToString(), GUILayout.Width(150f)));
+			// Text that is no number keeps the last port.
+			try
+			{
+				connectPort = UnityBuiltins.parseInt(GUILayout.TextField(connectPort.ToString(), GUILayout.Width(150f)));
+			}
+			catch (Exception)
+			{
+			}
 			if (GUILayout.Button("Direct Connect", GUILayout.Width(150f), GUILayout.Height(25f)))
 			{
 				networkMessage = "Connecting to " + connectToIP + ":" + connectPort;

@@ -145,7 +145,7 @@ public class TankController : MonoBehaviour {
 
                 // Apply the input locally too. This sets the server* fields on the host, and on a
                 // client it drives local sound and turret response.
-                SendInput(HInput, VInput, MouseX, MouseY, fireInput, nextWeaponInput, repairInput);
+                SendInput(HInput, VInput, MouseX, MouseY, fireInput, nextWeaponInput, repairInput, new NetworkMessageInfo());
 
 
                 if (Network.isClient)
@@ -188,8 +188,9 @@ public class TankController : MonoBehaviour {
                 zoomed = false;
             }
         }
-        // StartRepair clears serverRepairInput, so a repair request runs once per press.
-        if (serverRepairInput == true)
+        // Only the server starts a repair, then replays it on all other instances. StartRepair clears
+        // serverRepairInput, so a repair request runs once per press.
+        if (serverRepairInput == true && Network.isServer)
         {
             StartRepair();
             networkView.RPC("StartRepair", RPCMode.Others);
@@ -532,9 +533,13 @@ public class TankController : MonoBehaviour {
         serverNextWeaponInput = false;
     }
     [RPC]
-    public void SendInput(float HInput, float VInput, float MouseX, float MouseY, bool fireInput, bool nextWeaponInput, bool repairInput)
+    public void SendInput(float HInput, float VInput, float MouseX, float MouseY, bool fireInput, bool nextWeaponInput, bool repairInput, NetworkMessageInfo info)
     {
         
+        // The server takes input only from the tank's owner. A local call passes a blank info, whose sender
+        // is player 0, the server.
+        if (Network.isServer && info.sender != owner)
+            return;
         serverHInput = HInput;
         serverVInput = VInput;
         serverMouseX = MouseX;

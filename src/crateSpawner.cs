@@ -34,6 +34,8 @@ public class crateSpawner : MonoBehaviour
     public virtual void Awake()
     {
         this.spawn = ((spawnscript)(GameObject.Find("code").GetComponent("spawnscript")));
+        // maxCrates is set by now, so every crate up to it is tracked.
+        this.crates = new Transform[this.maxCrates];
     }
 
     public virtual void Update()

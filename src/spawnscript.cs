@@ -162,6 +162,17 @@ public class spawnscript : MonoBehaviour
                 }
             }
         }
+        // The player's team slot frees too.
+        foreach (Player[] team in new Player[][] { this.team1, this.team2 })
+        {
+            for (int slot = 0; slot < team.Length; ++slot)
+            {
+                if (RuntimeServices.EqualityOperator(team[slot].gamePlayer, disconnectedPlayer))
+                {
+                    team[slot] = new Player();
+                }
+            }
+        }
         this.UpdateScoreboard();
     }
 
@@ -224,36 +235,38 @@ public class spawnscript : MonoBehaviour
             }
         }
         this.spawnPoints = GameObject.FindGameObjectsWithTag("Respawn");
-        int spawnId = ((int)(Mathf.Round(UnityEngine.Random.value * this.spawnPoints.Length)));
+        int spawnId = ((int)(UnityEngine.Random.value * this.spawnPoints.Length));
         if ((spawnId == this.spawnPoints.Length))
         {
             spawnId = (spawnId - 1);
         }
         Transform place = this.spawnPoints[spawnId].transform;
+        // The search moves a copy of the spawn point's position; the spawn point itself stays put.
+        Vector3 spawnPos = place.position;
         bool wallTest = false;
         while (!(wallTest))
         {
             RaycastHit hit = default(RaycastHit);
 
-            Physics.Raycast(place.position, -Vector3.up, out hit);
-            if (!RuntimeServices.EqualityOperator(RuntimeServices.GetProperty(hit.collider, "name"), "Terrain"))
+            Physics.Raycast(spawnPos, -Vector3.up, out hit);
+            if (!RuntimeServices.ToBool(hit.collider) || !RuntimeServices.EqualityOperator(RuntimeServices.GetProperty(hit.collider, "name"), "Terrain"))
             {
-                place.position = (place.position + 
+                spawnPos = (spawnPos + 
                     new Vector3(
                         (50 + UnityEngine.Random.Range((-50), 50)),
-                        place.position.y,
+                        0,
                         (50 + UnityEngine.Random.Range((-50), 50))
                     )
                 );
-                Physics.Raycast(place.position, Vector3.up, out hit);
+                Physics.Raycast(spawnPos, Vector3.up, out hit);
                 if (RuntimeServices.ToBool(hit.collider))
                 {
                     if ((RuntimeServices.EqualityOperator(RuntimeServices.GetProperty(hit.collider, "name"), "Terrain")))
                     {
-                        float newHeight = place.position.y + (hit.distance + 10);
-                        Vector3 newPosition = place.position;
+                        float newHeight = spawnPos.y + (hit.distance + 10);
+                        Vector3 newPosition = spawnPos;
                         newPosition.y = newHeight;
-                        place.position = newPosition;
+                        spawnPos = newPosition;
                     }
                 }
             }
@@ -264,7 +277,7 @@ public class spawnscript : MonoBehaviour
         }
         int networkPlayerNumber = UnityBuiltins.parseInt(RuntimeServices.op_Addition(newPlayer, string.Empty));
         int nextNetworkGroup = this.GetNextNetworkGroup();
-        Transform playerTank = (Transform)(Network.Instantiate(this.playerPrefab, place.position, place.rotation, nextNetworkGroup));
+        Transform playerTank = (Transform)(Network.Instantiate(this.playerPrefab, spawnPos, place.rotation, nextNetworkGroup));
         RuntimeServices.SetProperty(playerTank.GetComponent("DamageHandler"), "networkGroup", nextNetworkGroup);
         {
             int index = 0;

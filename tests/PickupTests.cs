@@ -79,5 +79,11 @@ public class PickupTests
         Assert.Equal(spawner.maxCrates - 1, Count(play, "1", "ammoCrate"));
         play.Run("step 200");
         Assert.Equal(spawner.maxCrates, Count(play, "1", "ammoCrate"));
+        // A spawner set above ten crates keeps to its own number too.
+        crateSpawner big = new GameObject("bigSpawner").AddComponent<crateSpawner>();
+        (big.crate, big.maxCrates, big.spawnRadius, big.spawnDelay) = (spawner.crate, 12, 20, 1);
+        play.Do("1", () => Object.Instantiate(big.gameObject, new Vector3(0, 0.5f, 300), Quaternion.identity));
+        play.Run("step 800");
+        Assert.Equal(spawner.maxCrates + 12, Count(play, "1", "ammoCrate"));
     }
 }

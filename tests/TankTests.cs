@@ -25,6 +25,25 @@ public class TankTests
     }
 
     [Fact]
+    public void ASpawnPointOverAnotherObjectOrUnderTheTerrainStaysPutAndTheTankStandsOverTheTerrain()
+    {
+        Play play = new Play();
+        play.Serve("1", "Alice");
+        GameObject[] points = play.In("1", () => GameObject.FindGameObjectsWithTag("Respawn"));
+        // Over the shed the tank keeps the spawn point's height; under the Terrain it rises to its top.
+        foreach ((float height, float expected) in new[] { (10f, 10f), (-20f, 0f) })
+        {
+            foreach (GameObject point in points) point.transform.position = new Vector3(0, height, 120);
+            if (play.Tank("1", "0")) play.Run("1 press Menu", "step 1");
+            play.Spawn("1");
+            TankController tank = play.Tank("1", "0");
+            Assert.Equal(expected, tank.transform.position.y, 3);
+            Assert.Equal("Terrain", play.In("1", () => Physics.Raycast(tank.transform.position, -Vector3.up, out RaycastHit hit) ? hit.collider.name : null));
+            Assert.All(points, point => Assert.Equal(new Vector3(0, height, 120), point.transform.position));
+        }
+    }
+
+    [Fact]
     public void RespawnWithALiveTankBlowsItUpAndCostsAKill()
     {
         Play play = Play.Solo(out _);

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -259,7 +260,8 @@ namespace UnityEngine
                 return;
             }
             string id = view.id;
-            Action<Game> deliver = to => Call(to, id, name, args);
+            NetworkMessageInfo info = new NetworkMessageInfo { timestamp = time, sender = game.player };
+            Action<Game> deliver = to => Call(to, id, name, args, info);
             if (target != null)
             {
                 foreach (Game member in session.Others(null).Where(m => m.player == target.Value))
@@ -279,8 +281,9 @@ namespace UnityEngine
                 session.buffer.Add(new Session.Buffered { sender = game.player, group = view.group, deliver = deliver });
         }
 
-        // Calls the [RPC] method of that name on the scripts of the view's object.
-        static void Call(Game game, string id, string name, object[] args)
+        // Calls the [RPC] method of that name on the scripts of the view's object; one whose last parameter is a
+        // NetworkMessageInfo gets the sender's.
+        static void Call(Game game, string id, string name, object[] args, NetworkMessageInfo info)
         {
             if (!game.views.TryGetValue(id, out NetworkView view))
             {
@@ -289,8 +292,11 @@ namespace UnityEngine
             }
             bool called = false;
             foreach (MonoBehaviour script in view.gameObject.components.OfType<MonoBehaviour>().ToList())
-                if (Messages.Find(script.GetType(), name)?.IsDefined(typeof(RPC), true) == true)
-                    called |= Messages.Call(script, name, args);
+            {
+                MethodInfo method = Messages.Find(script.GetType(), name);
+                if (method?.IsDefined(typeof(RPC), true) == true)
+                    called |= Messages.Call(script, name, method.GetParameters().LastOrDefault()?.ParameterType == typeof(NetworkMessageInfo) ? args.Append(info).ToArray() : args);
+            }
             if (!called) Debug.Log("RPC call failed because the function '" + name + "' does not exist in any script attached to " + view.name);
         }
 
